@@ -4,7 +4,6 @@ using System.Linq;
 using VALRELIO.Runtime.Metadata;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Model.Table;
-using VALRELIO.Runtime.Metadata.Model.Project;
 using VALRELIO.Runtime.Metadata.Model.BI;
 using VALRELIO.BI.Common;
 
