@@ -145,6 +145,7 @@ namespace VALRELIO.BI.DW
             List<ILevelInfo> levelInfos = new List<ILevelInfo>();
             foreach (IDimRefInfo dimRef in group.Dims)
             {
+                dim.GetDataTable(dimRef.DimInfo);
                 levelInfos.AddRange(GetNoRefLevels(dimRef.DimInfo));
             }
 
