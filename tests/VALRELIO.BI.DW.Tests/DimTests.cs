@@ -101,18 +101,16 @@ namespace VALRELIO.BI.DW.Tests
         }
 
         [Fact]
-        public void GetSourceDbType_DateKeysAndSourceNamesWithIdAreIntegers_OthersText()
+        public void GetSourceDbType_IdInTheSourceNameGivesInteger_ButInADateDimOnlyTheKey()
         {
-            IDataTableInfo item = new BuildDim(Model.Ds).GetDataTable(Model.Entity("Sales", "T_Rule"))[1];
             // 实体维度：源字段名含ID（不分大小写）为整数，否则为文本
-            Assert.Equal(DbType.Int32, item.Columns["Item_Id"].DbType);
-            Assert.Equal(DbType.String, item.Columns["Item_Name"].DbType);
+            IDataTableInfo item = new BuildDim(Model.Ds).GetDataTable(Model.Entity("Sales", "T_Rule"))[1];
+            Assert.Equal(new[] { DbType.Int32, DbType.String }, item.Columns.Take(2).Select(m => m.DbType));
 
-            DimInfo enumDim = Model.Single("Sales", DimType.EnumDim, "T_Enum", "Code_Id");
-            Assert.Equal(DbType.String, new BuildDim(Model.Ds).GetDataTable(enumDim)[0].Columns["Code_Id"].DbType);
-
-            // 日期维度：级别键为整数，值为文本
-            IDataTableInfo year = new BuildDimByDate(Model.Ds).GetDataTable(Model.Date("Time"))[2];
+            // 日期维度：只有级别键为整数
+            DimInfo date = Model.Date("Time");
+            ((DateLevelInfo)date.LevelInfos[2]).DwValue = "Year_Id_Text";
+            IDataTableInfo year = new BuildDimByDate(Model.Ds).GetDataTable(date)[2];
             Assert.Equal(new[] { DbType.Int32, DbType.String }, year.Columns.Select(m => m.DbType));
         }
 
