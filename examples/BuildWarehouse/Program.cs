@@ -71,6 +71,7 @@ namespace BuildWarehouse
                 Console.WriteLine(sql + ";");
             }
 
+            // 删除主题时一并删除其引用的维度，日期维度除外
             buildTheme.Delete(theme);
             buildDate.Delete(date);
         }

@@ -28,7 +28,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BI
         IList<ILevelInfo> LevelInfos { get; }
         IList<IHieInfo> HieInfos { get; }
         /// <summary>
-        /// 最低级别：首个层次中序号最小的级别，无层次时为首个级别
+        /// 最低级别：首个含级别引用的层次中序号最小的级别，无此层次时为首个级别
         /// </summary>
         ILevelInfo MinLevel();
     }
@@ -50,11 +50,12 @@ namespace VALRELIO.Runtime.Metadata.Model.BI
 
         public ILevelInfo MinLevel()
         {
-            if (HieInfos.Count == 0)
+            IHieInfo hieInfo = HieInfos.FirstOrDefault(m => m.LevelRefs.Count > 0);
+            if (hieInfo == null)
             {
                 return LevelInfos[0];
             }
-            return HieInfos[0].LevelRefs.OrderBy(m => m.Index).First().LevelInfo;
+            return hieInfo.LevelRefs.OrderBy(m => m.Index).First().LevelInfo;
         }
     }
 }

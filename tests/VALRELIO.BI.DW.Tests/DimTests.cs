@@ -15,6 +15,7 @@ namespace VALRELIO.BI.DW.Tests
         public void Create_EntityDim_BuildsLevelTablesForeignKeyAndLowestLevelIndex()
         {
             DimInfo dim = Model.Entity("Sales", "T_Ent");
+            dim.HieInfos.Insert(0, new HieInfo());
             Db.WithTables(new[] { "T_Ent_Item", "T_Ent_Group" }, () =>
             {
                 new BuildDim(Model.Ds).Create(dim);

@@ -74,6 +74,7 @@ namespace VALRELIO.BI.DW.Tests
         public void GetDataTable_Theme_DescribesGroupTables()
         {
             ThemeInfo theme = Theme("Sales");
+            ((DimInfo)theme.Groups[0].Dims[0].DimInfo).HieInfos.Add(new HieInfo());
 
             IDataTableInfo table = new BuildTheme(Model.Ds).GetDataTable(theme).Single();
             Assert.Equal("Sales.F_Sales", table.FullName);

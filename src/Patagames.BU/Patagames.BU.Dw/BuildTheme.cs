@@ -217,7 +217,7 @@ namespace VALRELIO.BI.DW
             foreach (IHieInfo hieInfo in dim.HieInfos)
             {
                 List<ILevelRefInfo> levelRefs = hieInfo.LevelRefs.ToList();
-                ILevelRefInfo levelRef = levelRefs.OrderBy(m => m.Index).First();
+                ILevelRefInfo levelRef = levelRefs.OrderBy(m => m.Index).FirstOrDefault();
                 if (levelRef != null && !levels.Contains(levelRef.LevelInfo))
                 {
                     if (levels.Find(m => m.DwTable == levelRef.LevelInfo.DwTable) == null)
