@@ -28,7 +28,7 @@ namespace VALRELIO.BI.DW
         {
             this.dsName = dsName;
         }
-        #region IDimCommand 成员
+        #region IBuildDim 成员
 
         public bool Create(IDimInfo dim)
         {

@@ -99,10 +99,10 @@ namespace VALRELIO.BI.DW
         {
             IEntityLevelInfo entityLevel = level as IEntityLevelInfo;
 
-            bool flag = true; //表已存在标志
+            bool isExist = true; //表已存在标志
             if (dataTable == null)
             {
-                flag = false;
+                isExist = false;
                 dataTable = dim.Namespace.CreateTable(level.DwTable);
             }
             DbType dbType = GetSourceDbType(dim.DimType, level, entityLevel.SourceKey);
@@ -111,7 +111,7 @@ namespace VALRELIO.BI.DW
             dbType = GetSourceDbType(dim.DimType, level, entityLevel.SourceValue);
             dataTable.AddColumn(level.DwValue, dbType);
 
-            if (!flag)
+            if (!isExist)
             {
                 dataTable.AddSystemColumn();
                 dataTable.AddSysKey(level.DwKey);

@@ -162,10 +162,10 @@ namespace VALRELIO.BI.DW
                     dwKey = "SYS_KEY";
                 }
 
-                IDataColumnInfo softColumn = sourceDataTable.Columns[dwKey];
+                IDataColumnInfo sourceColumn = sourceDataTable.Columns[dwKey];
                 string targetColumn = levelInfo.DwKey;
 
-                targetColumn = dataTable.AddColumn(targetColumn, softColumn.DbType, softColumn.Length);
+                targetColumn = dataTable.AddColumn(targetColumn, sourceColumn.DbType, sourceColumn.Length);
 
                 dataTable.AddForeignKey(targetColumn, dwKey, sourceDataTable);
             }
