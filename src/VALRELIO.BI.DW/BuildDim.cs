@@ -9,11 +9,9 @@ namespace VALRELIO.BI.DW
     public class LevelRefInfoCompare : IComparer<ILevelRefInfo>
     {
         #region IComparer<ILevelRefInfo> Members
-        public int Compare(ILevelRefInfo xx, ILevelRefInfo yy)
+        public int Compare(ILevelRefInfo x, ILevelRefInfo y)
         {
-            int x = xx.Index;
-            int y = yy.Index;
-            return (x - y);
+            return x.Index - y.Index;
         }
         #endregion
     }

@@ -107,8 +107,7 @@ namespace VALRELIO.BI.DW
         {
             foreach (ILevelInfo levelInfo in dim.LevelInfos)
             {
-                IDataTableInfo table = null;
-                table = dataTables.Find(m => m.Name == levelInfo.DwTable);
+                IDataTableInfo table = dataTables.Find(m => m.Name == levelInfo.DwTable);
                 table = CreateLevelTable(dim, levelInfo as IDateLevelInfo, table);
                 if (dataTables.Find(m => m.Name == levelInfo.DwTable) == null)
                     dataTables.Add(table);
@@ -164,7 +163,7 @@ namespace VALRELIO.BI.DW
             IDataTableInfo table, tableRef;
             foreach (IHieInfo hieInfo in dim.HieInfos)
             {
-                List<ILevelRefInfo> levelRefs = hieInfo.LevelRefs.ToList<ILevelRefInfo>();
+                List<ILevelRefInfo> levelRefs = hieInfo.LevelRefs.ToList();
                 levelRefs.Sort(new LevelRefInfoCompare());
                 for (int i = 0; i < levelRefs.Count; i++)
                 {
@@ -322,7 +321,7 @@ namespace VALRELIO.BI.DW
         }
         private void AddDateBasedLevel(IDataTableInfo dataTable)
         {
-            GSqlHelper.AddColumn(dataTable, "Day_Id", DbType.Int32);
+            GSqlHelper.AddColumn(dataTable, REGISTERLEVEL_DAYBASEDID, DbType.Int32);
         }
         private void AddMonthBasedLevel(IDataTableInfo dataTable)
         {

@@ -43,8 +43,7 @@ namespace VALRELIO.BI.DW
         {
             foreach (ILevelInfo levelInfo in dim.LevelInfos)
             {
-                IDataTableInfo dataTable = null;
-                dataTable = dataTables.Find(m => m.Name == levelInfo.DwTable);
+                IDataTableInfo dataTable = dataTables.Find(m => m.Name == levelInfo.DwTable);
 
                 dataTable = CreateLevelTable(dim, levelInfo, dataTable);
 
@@ -75,7 +74,7 @@ namespace VALRELIO.BI.DW
                     //创建外键
                     //创建外键之前要检查，该表的外键是否存在，如果存在，就不创建。
                     //检查的时候，检查下一个表是否相等
-                    if ((!string.IsNullOrEmpty(levelRefInfo.ForeignKey)))
+                    if (!string.IsNullOrEmpty(levelRefInfo.ForeignKey))
                     {
                         IDataTableInfo dataTable = dataTables.Find(m => m.DbTableName == levelRefs[i].LevelInfo.DwTable);
                         dataTableMaster = dataTables.Find(m => m.DbTableName == levelRefs[i + 1].LevelInfo.DwTable);
